@@ -55,9 +55,12 @@ namespace RemoteLanded {
             }
 
             if (!background) {
-                ProcessStartInfo browserInfo = new ProcessStartInfo("http://localhost:" + Port + "/");
+                string url = "http://localhost:" + Port + "/";
+                // UseShellExecute hands the URL to the default browser on Windows; Mono can't
+                // shell-execute a URL on Unix, so xdg-open picks the browser there.
+                ProcessStartInfo browserInfo = Environment.OSVersion.Platform == PlatformID.Unix
+                    ? new ProcessStartInfo("xdg-open", url) : new ProcessStartInfo(url);
                 browserInfo.UseShellExecute = true;
-                // UseShellExecute hands the URL to the default browser.
                 Process.Start(browserInfo);
             }
             return 0;
